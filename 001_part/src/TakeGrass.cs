@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class TakeGrass : MonoBehaviour {
+	public virtual void OnMouseDown () {
+		// Destroy is deferred to the end of the frame, so the increment still runs.
+		Destroy (gameObject);
+		MasterBlockCounter.grassblock++;
+	}
+}
