@@ -354,7 +354,22 @@ public class Chunk : MonoBehaviour {
         // its shape when assigned.
         land_mc.sharedMesh = mesh;
 	}
+	/// <summary>
+	/// Every waterSpreadInterval seconds the cells that the last liquid build queued are filled,
+	/// then this section's liquid mesh is rebuilt, which queues the next step.
+	/// </summary>
 	void Update () {
+		if (waterSpreads && Time.time > lastLiquidUpdate + waterSpreadInterval) {
+			lastLiquidUpdate = Time.time;
+			foreach (WaterSpreadData data in spacesToFill) {
+				SpreadWater(data.spaceToFill, data.waterValue);
+				updateflag = true;
+			}
+			if (updateflag) {
+				updateflag = false;
+				BuildLiquidMesh();
+			}
+		}
 	}
 
 	/// <summary>

@@ -278,11 +278,11 @@ public class Generator : MonoBehaviour {
 					// In the editor every chunk is meshed at once. At runtime Update queues the
 					// chunks near the centre instead.
 					if (inEditor) {
+						chunk.OnInstantiate();
 						chunk.gameObject.SetActive(true);
 						chunk.BuildLandMesh();
 						chunk.BuildLiquidMesh();
 						chunk.generated = true;
-						chunk.OnInstantiate();
 					}
 					cur++;
 				}
