@@ -26,7 +26,7 @@ public static class Program {
 		Scenes.Frames(1);
 		Console.WriteLine($"loading text: \"{world.loadingScreen.text.text}\"; chunk objects: {gen.chunkArray.Length}; north wall at {gen.worldBounds.north.position}");
 		Scenes.Load(world);
-		Console.WriteLine($"loading handed over at {Time.time:F2} s; player at {world.player.transform.position}; meshed chunks: {UnityEngine.Object.FindObjectsOfType<Chunk>().Length}");
+		Console.WriteLine($"loading handed over at {Time.time:F2} s; player at {world.player.transform.position}; active chunks: {UnityEngine.Object.FindObjectsOfType<Chunk>().Length}");
 		Console.WriteLine($"water cells: {WaterCells(gen)}");
 
 		Globals.MoveForwards = 1;
@@ -38,15 +38,15 @@ public static class Program {
 
 		world.camera.transform.rotation = Quaternion.Euler(90, 0, 0);
 		Scenes.Frames(1);
-		Vector3 aimed = world.pickaxe.removeCube.position;
-		Console.WriteLine($"looking down at block {Cell(aimed)} = {gen.GetBlock(Cell(aimed))}; free cell {Cell(world.pickaxe.placementCube.position)}");
-		world.pickaxe.LeftMouse();
-		Scenes.Frames(1);
-		Console.WriteLine($"mined: block {Cell(aimed)} = {gen.GetBlock(Cell(aimed))}");
+		Vector3 aimed = Cell(world.pickaxe.removeCube.position), free = Cell(world.pickaxe.placementCube.position);
+		Console.WriteLine($"looking down at block {aimed} = {gen.GetBlock(aimed)}; free cell {free} = {gen.GetBlock(free)}");
 		world.inventory.selection = 2;
 		world.pickaxe.RightMouse();
+		Scenes.Frames(2);
+		Console.WriteLine($"placed item 2 (block {world.inventory.itemLibrary[1].blockIndex}): cell {free} = {gen.GetBlock(free)}; now aiming at {Cell(world.pickaxe.removeCube.position)}");
+		world.pickaxe.LeftMouse();
 		Scenes.Frames(1);
-		Console.WriteLine($"placed item 2: block {Cell(aimed)} = {gen.GetBlock(Cell(aimed))}");
+		Console.WriteLine($"mined: cell {free} = {gen.GetBlock(free)}; block {aimed} = {gen.GetBlock(aimed)}");
 
 		Scenes.Frames(100);
 		Console.WriteLine($"after 5 s more, water cells: {WaterCells(gen)}; time {Time.time:F2} s");

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -56,8 +57,9 @@ public class PlayerTests {
 		var gen = world.generator;
 		Chunk chunk = gen.chunkArray[2, 0, 2];
 		chunk.UpdateBlock(new[] { V(40.5f, 10.5f, 40.5f), V(20, 0, 0) });
-		int surface = BlockWorldTests.Vertices(chunk.liquidMesh);
-		Assert.True(surface > 0);
+		Vector3[] surface = chunk.liquidMesh.GetComponent<MeshFilter>().mesh.vertices;
+		// A lone 20 stands 0.9 of a block high.
+		Assert.Equal(10.9f, surface.Max(v => v.y), 4);
 		// waterSpreadInterval is 0.8 s, 16 frames.
 		for (int frames = 0; frames < 17 && gen.GetBlock(V(40, 9, 40)) == 0; frames++) Scenes.Frames(1);
 		Assert.Equal(20, gen.GetBlock(V(40, 9, 40)));
@@ -65,7 +67,7 @@ public class PlayerTests {
 		Scenes.Frames(17);
 		Assert.Equal(18, gen.GetBlock(V(41, 9, 40)));
 		Assert.Equal(18, gen.GetBlock(V(40, 9, 39)));
-		Assert.True(BlockWorldTests.Vertices(chunk.liquidMesh) > surface);
+		Assert.True(BlockWorldTests.Vertices(chunk.liquidMesh) > surface.Length);
 	}
 
 	[Fact]
@@ -96,20 +98,23 @@ public class PlayerTests {
 	[Fact]
 	public void StickAndJumpDriveTheMotor() {
 		var world = BlockWorldTests.LoadedFlatWorld();
-		Globals.MoveForwards = 1;
-		Input.SetButton("Jump", true);
-		Scenes.Frames(2);
-		Assert.Equal(V(0, 0, 1), world.motor.inputMoveDirection);
-		Assert.True(world.motor.inputJump);
-		Assert.True(world.player.transform.position.z > 32);
-		// A half-tilted stick gives a quarter of the speed, and a diagonal never more than full.
-		Globals.MoveForwards = 0.5f;
-		Scenes.Frames(1);
-		Assert.Equal(0.25f, world.motor.inputMoveDirection.magnitude, 4);
-		Globals.MoveForwards = Globals.MoveSideways = 1;
-		Scenes.Frames(1);
-		Assert.Equal(1f, world.motor.inputMoveDirection.magnitude, 4);
-		Globals.MoveForwards = Globals.MoveSideways = 0;
+		try {
+			Globals.MoveForwards = 1;
+			Input.SetButton("Jump", true);
+			Scenes.Frames(2);
+			Assert.Equal(V(0, 0, 1), world.motor.inputMoveDirection);
+			Assert.True(world.motor.inputJump);
+			Assert.True(world.player.transform.position.z > 32);
+			// A half-tilted stick gives a quarter of the speed, and a diagonal never more than full.
+			Globals.MoveForwards = 0.5f;
+			Scenes.Frames(1);
+			Assert.Equal(0.25f, world.motor.inputMoveDirection.magnitude, 4);
+			Globals.MoveForwards = Globals.MoveSideways = 1;
+			Scenes.Frames(1);
+			Assert.Equal(1f, world.motor.inputMoveDirection.magnitude, 4);
+		} finally {
+			Globals.MoveForwards = Globals.MoveSideways = 0;
+		}
 	}
 }
 

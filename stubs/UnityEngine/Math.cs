@@ -140,6 +140,6 @@ namespace UnityEngine {
 		/// <summary>The maximum is excluded.</summary>
 		public static int Range(int min, int max) => max > min ? source.Next(min, max) : min;
 		/// <summary>Both ends included.</summary>
-		public static float Range(float min, float max) => min + (float)source.NextDouble() * (max - min);
+		public static float Range(float min, float max) => min + source.Next(0, (1 << 24) + 1) / (float)(1 << 24) * (max - min);
 	}
 }
