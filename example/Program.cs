@@ -58,10 +58,8 @@ public static class Program {
 		int count = 0;
 		for (int x = 0; x < gen.worldSize.x; x++)
 			for (int y = 0; y < gen.worldSize.y; y++)
-				for (int z = 0; z < gen.worldSize.z; z++) {
-					int block = gen.GetBlock(new Vector3(x, y, z));
-					if (block >= 11 && block <= 20) count++;
-				}
+				for (int z = 0; z < gen.worldSize.z; z++)
+					if (gen.CameraWater(new Vector3(x, y, z))) count++;
 		return count;
 	}
 }

@@ -43,14 +43,14 @@ namespace UnityEngine {
 				foreach (var go in objects.ToArray()) Wake(go);
 				any = false;
 				foreach (var b in Live()) {
-					if (b.started || !b.enabled || !b.gameObject.activeInHierarchy) continue;
+					if (b.started || !Runs(b)) continue;
 					b.started = any = true;
 					Call(b, "Start");
 				}
 			} while (any);
-			foreach (var b in Live()) if (b.started && b.enabled && b.gameObject.activeInHierarchy) Call(b, "Update");
+			foreach (var b in Live()) if (b.started && Runs(b)) Call(b, "Update");
 			GUI.labels.Clear();
-			foreach (var b in Live()) if (b.started && b.enabled && b.gameObject.activeInHierarchy) Call(b, "OnGUI");
+			foreach (var b in Live()) if (b.started && Runs(b)) Call(b, "OnGUI");
 			foreach (var root in doomed) {
 				foreach (var go in Hierarchy(root)) {
 					go.destroyed = true;
@@ -61,8 +61,12 @@ namespace UnityEngine {
 			doomed.Clear();
 		}
 
+		// A snapshot of the awake behaviours; Runs checks again at each call, as earlier calls may
+		// switch objects off.
 		static MonoBehaviour[] Live() => objects.Where(go => go.activeInHierarchy)
-			.SelectMany(go => go.components.OfType<MonoBehaviour>()).Where(b => b.awoken && b.enabled).ToArray();
+			.SelectMany(go => go.components.OfType<MonoBehaviour>()).Where(b => b.awoken && Runs(b)).ToArray();
+
+		static bool Runs(MonoBehaviour b) => b.enabled && b.gameObject.activeInHierarchy;
 
 		internal static IEnumerable<GameObject> Hierarchy(GameObject root) =>
 			new[] { root }.Concat(root.transform.children.ToArray().SelectMany(child => Hierarchy(child.gameObject)));
