@@ -16,6 +16,8 @@ public class CubeFieldTests {
 		Assert.Equal(95 * 95, cubes.Length);
 		Assert.All(cubes, c => Assert.InRange(c.transform.position.x, -100, -6));
 		Assert.True(cubes[0].transform.position != cubes[95 * 95 - 1].transform.position);
+		var r = cubes[0].transform.rotation;
+		Assert.Equal((0f, 0f, 0f, 1f), (r.x, r.y, r.z, r.w));
 	}
 
 	[Fact]
@@ -51,7 +53,7 @@ public class CubeFieldTests {
 		Scenes.Click(new Vector3(0, 10, 0), Down);
 		Scenes.Click(new Vector3(2, 10, 0), Down);
 		Scenes.Frames(1);
-		Assert.Equal((dirt + 1, grass + 1, both), (MasterBlockCounter.dirtblock, MasterBlockCounter.grassblock, MasterBlockCounter.dirtgrassblock));
+		Assert.Equal((dirt + 1, grass + 1, both + 1), (MasterBlockCounter.dirtblock, MasterBlockCounter.grassblock, MasterBlockCounter.dirtgrassblock));
 		Assert.Equal(95 * 95 - 1, UnityEngine.Object.FindObjectsOfType<TakeGrass>().Length);
 		Assert.False(grassCube.activeInHierarchy || field.dirtCube.activeInHierarchy || field.dwgCube.activeInHierarchy);
 	}

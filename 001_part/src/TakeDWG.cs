@@ -3,8 +3,8 @@ using UnityEngine;
 
 [Serializable]
 public class TakeDWG : MonoBehaviour {
-	/// <summary>
-	/// Removes the block without touching any counter.
-	/// </summary>
-	public virtual void OnMouseDown() => Destroy(gameObject);
+	public virtual void OnMouseDown() {
+		Destroy(gameObject);
+		MasterBlockCounter.dirtgrassblock++;
+	}
 }

@@ -7,6 +7,7 @@ public class TerrainGenerator : MonoBehaviour {
 	private Quaternion rot;
 
 	public virtual void Start() {
+		Main();
 		// 95 by 95 cubes, offset by -100 so the grid spans -100 to -6 on x and z.
 		for (var x = 0; x < 95; x += 1)
 		{
@@ -20,9 +21,6 @@ public class TerrainGenerator : MonoBehaviour {
 		    }
 		}
 	}
-	/// <summary>
-	/// Unity never calls Main, but rot already defaults to a zero quaternion.
-	/// </summary>
 	public virtual void Main() {
 		rot.eulerAngles = new Vector3(0,0,0);
 	}

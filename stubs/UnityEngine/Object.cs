@@ -117,13 +117,9 @@ namespace UnityEngine {
 			set => localPosition = parent == null ? value : parent.InverseTransformPoint(value);
 		}
 
-		// An all-zero quaternion counts as no rotation.
 		public Quaternion rotation {
 			get => parent == null ? localRotation : parent.rotation * localRotation;
-			set {
-				if (value.x == 0 && value.y == 0 && value.z == 0 && value.w == 0) value = Quaternion.identity;
-				localRotation = parent == null ? value : parent.rotation.Inverse() * value;
-			}
+			set => localRotation = parent == null ? value : parent.rotation.Inverse() * value;
 		}
 
 		internal Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
