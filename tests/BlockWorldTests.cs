@@ -13,6 +13,8 @@ public class BlockWorldTests {
 
 	public static int Vertices(GameObject part) => part.GetComponent<MeshFilter>().mesh?.vertices.Length ?? 0;
 
+	public static int Meshes() => Resources.FindObjectsOfTypeAll<Mesh>().Length;
+
 	[Fact]
 	public void AwakeAndStartGenerateTheWorld() {
 		var world = Scenes.BuildBlockWorld(Generator.TerrainType.Hills, V(64, 64, 64));
@@ -61,6 +63,22 @@ public class BlockWorldTests {
 		Assert.Equal(land.vertices.Length, land.uv.Length);
 		Assert.Same(land, centre.landMesh.GetComponent<MeshCollider>().sharedMesh);
 		Assert.NotNull(centre.liquidMesh.GetComponent<MeshFilter>().mesh);
+		// Each scan switches the far chunks off again; the meshes they drop are freed.
+		Scenes.Frames(10);
+		int meshes = Meshes();
+		Scenes.Frames(10);
+		Assert.Equal(meshes, Meshes());
+	}
+
+	[Fact]
+	public void StreamingWaitsForAWorldGeneratedLater() {
+		var world = Scenes.BuildBlockWorld(Generator.TerrainType.Flat, V(64, 64, 64));
+		world.generator.generateOnStart = false;
+		Scenes.Frames(5);
+		Assert.Null(world.generator.chunkArray);
+		world.generator.GenerateWorld(false);
+		Scenes.Load(world);
+		Assert.True(world.player.activeInHierarchy);
 	}
 
 	[Fact]

@@ -49,6 +49,10 @@ public class PlayerTests {
 		world.pickaxe.RightMouse();
 		Scenes.Frames(2);
 		Assert.Equal(0, gen.GetBlock(V(40, 9, 40)));
+		// The click is used up: choosing a block afterwards places nothing.
+		world.inventory.selection = 2;
+		Scenes.Frames(1);
+		Assert.Equal(0, gen.GetBlock(V(40, 9, 40)));
 	}
 
 	[Fact]
@@ -159,8 +163,11 @@ public class ChunkRules {
 		gen.UpdateBlock(V(16, 20, 5), 1, true);
 		gen.UpdateChunkLandMesh(V(1, 0, 0));
 		Assert.Equal(24, BlockWorldTests.Vertices(gen.chunkArray[1, 0, 0].landMesh));
+		int meshes = BlockWorldTests.Meshes();
 		gen.chunkArray[0, 0, 0].UpdateBlock(new[] { V(15.5f, 20.5f, 5.5f), V(1, 0, 0) });
 		Assert.Equal(1, gen.GetBlock(V(15, 20, 5)));
+		// The rebuilt meshes replace the old ones.
+		Assert.Equal(meshes, BlockWorldTests.Meshes());
 		Assert.Equal(20, BlockWorldTests.Vertices(gen.chunkArray[1, 0, 0].landMesh));
 		Assert.Equal(20, BlockWorldTests.Vertices(gen.chunkArray[0, 0, 0].landMesh));
 	}

@@ -335,6 +335,8 @@ public class Chunk : MonoBehaviour {
 		AssignLandMesh(vertices, triangles, UV);
 	}
 	void AssignLandMesh(ArrayList vertices, ArrayList triangles, ArrayList uv){
+		// The mesh it replaces is destroyed, as Unity never frees a mesh on its own.
+		Destroy(land_mf.sharedMesh);
 		Mesh mesh = new Mesh();
 		land_mf.mesh = mesh;
 		
@@ -713,6 +715,7 @@ public class Chunk : MonoBehaviour {
 		AssignLiquidMesh(vertices, triangles, UV);
 	}
 	void AssignLiquidMesh(ArrayList vertices, ArrayList triangles, ArrayList uv){
+		Destroy(liquid_mf.sharedMesh);
 		Mesh mesh = new Mesh();
 		liquid_mf.mesh = mesh;
 		
@@ -727,10 +730,12 @@ public class Chunk : MonoBehaviour {
 		mesh.Optimize();
 	}
 	/// <summary>
-	/// One empty mesh is shared by both filters and the collider. generated is cleared so the
-	/// section can be built again later.
+	/// One empty mesh, shared by both filters and the collider, replaces the meshes it destroys.
+	/// generated is cleared so the section can be built again later.
 	/// </summary>
 	public void Degenerate(){
+		Destroy(land_mf.sharedMesh);
+		Destroy(liquid_mf.sharedMesh);
 		Mesh removeMesh = new Mesh();
 		liquid_mf.mesh = removeMesh;
 		land_mf.mesh = removeMesh;

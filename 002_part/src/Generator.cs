@@ -401,6 +401,10 @@ public class Generator : MonoBehaviour {
 	}
 
 	void Update() {
+		// Nothing to stream until GenerateWorld has made the chunks.
+		if (chunkArray == null) {
+			return;
+		}
 		if (Time.time > lastChunkCheck + 0.1f) {
 			loadingScreen.text.text = "New World On Its Way";
 

@@ -103,6 +103,11 @@ public class Pickaxe : MonoBehaviour
 					raycastHit2.transform.SendMessageUpwards("UpdateBlock", vector3Array1, SendMessageOptions.DontRequireReceiver);
 				}
 			}
+			else if (this.MouseOne == 2)
+			{
+				// A click with an item that cannot be placed is used up too.
+				this.MouseOne = 0;
+			}
 		}
 	}
 }

@@ -18,6 +18,7 @@ namespace UnityEngine {
 		public static void Reset() {
 			objects.Clear();
 			doomed.Clear();
+			Object.loaded.Clear();
 			Time.time = 0;
 			Input.buttons.Clear();
 			GUI.labels.Clear();
@@ -55,6 +56,7 @@ namespace UnityEngine {
 				foreach (var go in Hierarchy(root)) {
 					go.destroyed = true;
 					objects.Remove(go);
+					Object.loaded.ExceptWith(go.components.Append<Object>(go));
 				}
 				root.transform.parent = null;
 			}

@@ -6,7 +6,10 @@ using System.Linq;
 
 namespace UnityEngine {
 	public class Object {
+		// The objects not destroyed, for Resources.FindObjectsOfTypeAll; a new scene empties it.
+		internal static readonly HashSet<Object> loaded = new HashSet<Object>();
 		string objectName = "";
+		public Object() => loaded.Add(this);
 		public virtual string name { get => objectName; set => objectName = value; }
 
 		/// <summary>
@@ -27,8 +30,10 @@ namespace UnityEngine {
 		public static T[] FindObjectsOfType<T>() where T : Component =>
 			Engine.objects.Where(go => go.activeInHierarchy).SelectMany(go => go.components.OfType<T>()).ToArray();
 
-		/// <summary>Removes a GameObject and its children at the end of the frame.</summary>
-		public static void Destroy(Object obj) => Engine.doomed.Add((GameObject)obj);
+		/// <summary>Removes a GameObject and its children at the end of the frame, anything else at once.</summary>
+		public static void Destroy(Object obj) {
+			if (obj is GameObject go) Engine.doomed.Add(go); else loaded.Remove(obj);
+		}
 	}
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }

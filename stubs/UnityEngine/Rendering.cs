@@ -2,6 +2,7 @@
 // drawn; these hold the data that the game's scripts build and read.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine {
 	public class Mesh : Object {
@@ -43,6 +44,7 @@ namespace UnityEngine {
 
 	public class MeshFilter : Component {
 		public Mesh mesh { get; set; }
+		public Mesh sharedMesh { get => mesh; set => mesh = value; }
 	}
 
 	public class Renderer : Component {
@@ -93,6 +95,7 @@ namespace UnityEngine {
 		public static Object Load(string path) => assets.TryGetValue(path, out var asset) ? asset : null;
 		/// <summary>Host side: keeps an asset under a path, as the project's Resources folder would.</summary>
 		public static void Store(string path, Object asset) => assets[path] = asset;
+		public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.loaded.OfType<T>().ToArray();
 	}
 
 	public class RectTransform : Component {
