@@ -12,10 +12,6 @@ public class PlayerPosition : MonoBehaviour
 	private float normalSpeed;
 	private float normalGravity;
 
-	public PlayerPosition()
-	{
-	}
-
 	private void Start()
 	{
 		// Captured once so that leaving water restores the original values.
