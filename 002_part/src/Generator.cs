@@ -118,28 +118,27 @@ public class Generator : MonoBehaviour {
 			tex_squareRootRes *= 2;
 		}
 		tex_terrain = null;												// resetTexture
-		Vector2 tmpCur = new Vector2(tex_squareRootRes, tex_squareRootRes);
-		Texture2D tmp = new Texture2D((int)(tex_resolution * (tmpCur.x)), (int)(tex_resolution * (tmpCur.y)));
+		Texture2D atlas = new Texture2D(tex_resolution * tex_squareRootRes, tex_resolution * tex_squareRootRes);
 		int cur = 0;
-		for (int x = 0; x < tmpCur.x; x++) {
-			for (int y = 0; y < tmpCur.y; y++) {						// texRes has to be same size as texture , otherwise only upper left will be in texture
+		for (int x = 0; x < tex_squareRootRes; x++) {
+			for (int y = 0; y < tex_squareRootRes; y++) {						// texRes has to be same size as texture , otherwise only upper left will be in texture
 				if (cur < textures.Length) {
 					// This reads a tex_resolution square from each source, so every source texture
 					// must be at least that large.
 					Color[] col = textures[cur].texture.GetPixels(0, 0, tex_resolution, tex_resolution);
-					tmp.SetPixels(x * tex_resolution, y * tex_resolution, tex_resolution, tex_resolution, col);
+					atlas.SetPixels(x * tex_resolution, y * tex_resolution, tex_resolution, tex_resolution, col);
 					// These are cell coordinates, not pixels. Chunks turn them into UVs using the
 					// textureSize set below.
-					textures[cur].position = new Vector2((float)(x), (float)(y));
+					textures[cur].position = new Vector2(x, y);
 					cur++;
 				} else {
 					break;
 				}
 			}
 		}
-		tmp.Apply();
+		atlas.Apply();
 		worldChunkPrefab.textureSize = tex_squareRootRes;
-		return(tmp);
+		return(atlas);
 	}
 
 	public void ApplyTexture () {
@@ -303,15 +302,15 @@ public class Generator : MonoBehaviour {
 			Mathf.RoundToInt(size.y),
 			Mathf.RoundToInt(size.z)
 		);
-		ArrayList tmp = new ArrayList();
+		ArrayList spaces = new ArrayList();
 		for (int x = 0; x < newSize.x + 1; x++) {
 			for (int y = 0; y < newSize.y + 1; y++) {
 				for (int z = 0; z < newSize.z + 1; z++) {
-					tmp.Add(new Vector3(blockPos.x + x, blockPos.y + y, blockPos.z + z));
+					spaces.Add(new Vector3(blockPos.x + x, blockPos.y + y, blockPos.z + z));
 				}
 			}
 		}
-		return(tmp);
+		return(spaces);
 	}
 
 	public bool PlayerBouyancy(Vector3 pos, Vector3 size) {
@@ -346,8 +345,7 @@ public class Generator : MonoBehaviour {
 			Mathf.RoundToInt(pos.y),
 			Mathf.RoundToInt(pos.z)
 		);
-		if (GetBlock(new Vector3((int) newPos.x, (int) newPos.y, (int) newPos.z)) >= 11 &&
-			GetBlock(new Vector3((int) newPos.x, (int) newPos.y, (int) newPos.z)) <= 20) {
+		if (GetBlock(newPos) >= 11 && GetBlock(newPos) <= 20) {
 			return(true);
 		}
 		return(false);
@@ -456,7 +454,7 @@ public class Generator : MonoBehaviour {
 			centerPosition = new Vector3(worldSize.x / 2, worldSize.y / 2, worldSize.z /2);
 			// With 10 queued at first, startingChunksToLoad is 9, so progress runs from 0 at 10
 			// left to 1 at 1 left.
-			loadingScreen.curProgress = 1f - ((float) (chunkGenQueue.Count - 1) / (float)startingChunksToLoad);
+			loadingScreen.curProgress = 1f - ((float) (chunkGenQueue.Count - 1) / startingChunksToLoad);
 		} else {
 			centerPosition = playerObj.position;
 		}
