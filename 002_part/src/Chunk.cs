@@ -185,7 +185,7 @@ public class Chunk : MonoBehaviour {
 							// solid value drawn.
 							for(int i = 0; i < blocks.Length;i ++){
 								if(generator.GetBlock(new Vector3(posX, posY, posZ)) - 1 == i){
-									texturePosition = generator.textures[blocks[i].south].position;;
+									texturePosition = generator.textures[blocks[i].south].position;
 									// UVs follow the same corner order as the vertices above. A
 									// tile at atlas position (3, 5) with textureSize 16 covers u
 									// 0.1875 to 0.25 and v 0.3125 to 0.375.
@@ -215,7 +215,7 @@ public class Chunk : MonoBehaviour {
 							vertices.Add(new Vector3(xCount, yCount + 1, zCount + 1));
 							for(int i = 0; i < blocks.Length;i ++){
 								if(generator.GetBlock(new Vector3(posX, posY, posZ)) - 1 == i){
-									texturePosition = generator.textures[blocks[i].north].position;;
+									texturePosition = generator.textures[blocks[i].north].position;
 									UV.Add(new Vector2(texturePosition.x / textureSize, texturePosition.y / textureSize));
 									UV.Add(new Vector2((texturePosition.x + 1) / textureSize, (texturePosition.y + 1) / textureSize));
 									UV.Add(new Vector2((texturePosition.x + 1) / textureSize, texturePosition.y / textureSize));
@@ -263,7 +263,7 @@ public class Chunk : MonoBehaviour {
 							vertices.Add(new Vector3(xCount, yCount + 1, zCount + 1));
 							for(int i = 0; i < blocks.Length;i ++){
 								if(generator.GetBlock(new Vector3(posX, posY, posZ)) - 1 == i){
-									texturePosition = generator.textures[blocks[i].up].position;;
+									texturePosition = generator.textures[blocks[i].up].position;
 									UV.Add(new Vector2(texturePosition.x  / textureSize, texturePosition.y / textureSize));
 									UV.Add(new Vector2((texturePosition.x + 1) / textureSize, (texturePosition.y + 1) / textureSize));
 									UV.Add(new Vector2((texturePosition.x + 1) / textureSize, texturePosition.y / textureSize));
@@ -420,7 +420,6 @@ public class Chunk : MonoBehaviour {
 					posZ = (int)(position.z * (int)blockSize.z) + zCount;
 					localWater = generator.GetBlock(new Vector3(posX, posY, posZ));
 					if(generator.GetBlock(new Vector3(posX, posY, posZ)) >= 11 && generator.GetBlock(new Vector3(posX, posY, posZ)) <= 20){
-						localWater = generator.GetBlock(new Vector3(posX, posY, posZ));
 						int vtCount = vertices.Count;
 						#region Block Generation
 						if(zCount + position.z * (int)blockSize.z > 0){
@@ -596,7 +595,8 @@ public class Chunk : MonoBehaviour {
 								}
 							}else{
 								// On the top layer of the world the surface is flat at (localWater
-								// - 10) / 10: 20 gives a full block and 15 gives half.
+								// - waterLevels) / waterLevels: 20 gives a full block and 15 gives
+								// half.
 								if(generator.GetBlock(new Vector3(posX, posY + 1, posZ)) >= 11 && generator.GetBlock(new Vector3(posX, posY + 1, posZ)) <= 20){
 									vertices.Add(new Vector3(xCount, yCount + 1, zCount));
 									vertices.Add(new Vector3(xCount + 1, yCount + 1, zCount + 1));
@@ -604,10 +604,10 @@ public class Chunk : MonoBehaviour {
 									vertices.Add(new Vector3(xCount, yCount + 1, zCount + 1));
 								}
 								else{
-									vertices.Add(new Vector3(xCount, yCount + 1f * (localWater - 10) / 10f, zCount));
-									vertices.Add(new Vector3(xCount + 1, yCount + 1f * (localWater - 10) / 10f, zCount + 1));
-									vertices.Add(new Vector3(xCount + 1, yCount + 1f * (localWater - 10) / 10f, zCount));
-									vertices.Add(new Vector3(xCount, yCount + 1f * (localWater - 10) / 10f, zCount + 1));
+									vertices.Add(new Vector3(xCount, yCount + 1f * (localWater - waterLevels) / waterLevels, zCount));
+									vertices.Add(new Vector3(xCount + 1, yCount + 1f * (localWater - waterLevels) / waterLevels, zCount + 1));
+									vertices.Add(new Vector3(xCount + 1, yCount + 1f * (localWater - waterLevels) / waterLevels, zCount));
+									vertices.Add(new Vector3(xCount, yCount + 1f * (localWater - waterLevels) / waterLevels, zCount + 1));
 								}
 								
 								triangles.Add(vtCount);
