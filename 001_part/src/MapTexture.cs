@@ -8,8 +8,8 @@ public class MapTexture : MonoBehaviour {
 	/// else is just logged.
 	/// </summary>
 	public virtual void Start() {
-		var meshFilter = GetComponent(typeof(MeshFilter)) as MeshFilter;
-		var mesh = null as Mesh;
+		var meshFilter = GetComponent<MeshFilter>();
+		Mesh mesh = null;
 		if (meshFilter != null) mesh = meshFilter.mesh;
 		if (mesh == null || mesh.uv.Length != 24) { // Probably not a cube, or it's been modified
 			Debug.Log("Attach To Cube");

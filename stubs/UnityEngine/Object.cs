@@ -48,7 +48,6 @@ namespace UnityEngine {
 		public Transform transform => owner.transform;
 		public override string name { get => owner.name; set => owner.name = value; }
 		public T GetComponent<T>() => owner.GetComponent<T>();
-		public Component GetComponent(Type type) => owner.GetComponent(type);
 
 		/// <summary>Calls the method on this object's behaviours, then on each parent's.</summary>
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) {
@@ -91,7 +90,6 @@ namespace UnityEngine {
 		}
 
 		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-		public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 
 		/// <summary>Calls the named method, public or private, on every behaviour of an active object.</summary>
 		public void SendMessage(string methodName, object value = null) {
